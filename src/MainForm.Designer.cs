@@ -187,6 +187,7 @@ namespace SimpleDBViewer
             this.dgvTables.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.FullRowSelect;
             this.dgvTables.Size = new System.Drawing.Size(1144, 544);
             this.dgvTables.TabIndex = 1;
+            this.dgvTables.DataBindingComplete += new System.Windows.Forms.DataGridViewBindingCompleteEventHandler(this.Grid_DataBindingComplete);
             // 
             // pnlTablesTop
             // 
@@ -340,6 +341,7 @@ namespace SimpleDBViewer
             this.dgvSearch.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.FullRowSelect;
             this.dgvSearch.Size = new System.Drawing.Size(1144, 524);
             this.dgvSearch.TabIndex = 1;
+            this.dgvSearch.DataBindingComplete += new System.Windows.Forms.DataGridViewBindingCompleteEventHandler(this.Grid_DataBindingComplete);
             // 
             // pnlSearchTop
             // 

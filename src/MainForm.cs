@@ -396,6 +396,13 @@ namespace SimpleDBViewer
             grid.AutoResizeColumns();
         }
 
+        private void Grid_DataBindingComplete(object sender, DataGridViewBindingCompleteEventArgs e)
+        {
+            // The grid builds its columns again when the form is shown, which drops the captions
+            // and hidden columns set while loading, so they are applied after every binding.
+            ApplyGridPresentation((DataGridView)sender);
+        }
+
         private bool IsTechnicalColumn(string columnName)
         {
             if (string.IsNullOrEmpty(columnName))
