@@ -131,7 +131,9 @@ namespace SimpleDBViewer.Tests
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += (sender, e) =>
             {
-                Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => !before.Contains(f) && f.Visible && f.Modal);
+                // A window already answered, but not yet closed, is left to close.
+                Form modal = Application.OpenForms.Cast<Form>()
+                    .LastOrDefault(f => !before.Contains(f) && f.Visible && f.Modal && f.DialogResult == DialogResult.None);
                 if (modal == null)
                     return;
                 timer.Stop();
