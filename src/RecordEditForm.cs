@@ -538,9 +538,10 @@ namespace SimpleDBViewer
             if (control is ComboBox && ((ComboBox)control).SelectedItem != null)
                 return ((ComboBox)control).SelectedItem.ToString();
 
-            // The date text is only tested here for blankness, so its format does not matter.
+            // The date text is only tested here for blankness, so its format does not matter. An
+            // unchecked picker of a nullable column holds no date, so its text is blank.
             if (control is DateTimePicker)
-                return ((DateTimePicker)control).Value.ToShortDateString();
+                return IsEmptyControl(control) ? "" : ((DateTimePicker)control).Value.ToShortDateString();
 
             return "";
         }

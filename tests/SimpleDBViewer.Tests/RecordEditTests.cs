@@ -137,6 +137,21 @@ namespace SimpleDBViewer.Tests
             Editor<TextBox>(drivers, "first_name").Text = " ";
             Assert.Equal("Заполните обязательное поле: Имя.", Rejection(drivers));
 
+            // A database whose birth date is optional: the unchecked picker is no date to check.
+            Exec("alter table dorritia_vs.drivers alter column birth_date drop not null");
+            try
+            {
+                RecordEditForm withoutBirthDate = new RecordEditForm(DbSettings.ConnectionString, new TableInfo("drivers", "Водители", "driver_id"), null);
+                Editor<TextBox>(withoutBirthDate, "last_name").Text = "Орлов";
+                Editor<TextBox>(withoutBirthDate, "first_name").Text = "Кирилл";
+                Assert.False(Editor<DateTimePicker>(withoutBirthDate, "birth_date").Checked);
+                Assert.Null(Rejection(withoutBirthDate));
+            }
+            finally
+            {
+                Exec("alter table dorritia_vs.drivers alter column birth_date set not null");
+            }
+
             RecordEditForm instructors = new RecordEditForm(DbSettings.ConnectionString, new TableInfo("instructors", "Инструкторы", "instructor_id"), null);
             Editor<TextBox>(instructors, "last_name").Text = "Орлов";
             Editor<TextBox>(instructors, "first_name").Text = "Кирилл";
