@@ -115,7 +115,7 @@ namespace SimpleDBViewer
                 {
                     // Column metadata is always read from this fixed schema, not from the
                     // TableInfo.
-                    cmd.Parameters.AddWithValue("@table_schema", "dorritia_vs");
+                    cmd.Parameters.AddWithValue("@table_schema", MainForm.DbSchema);
                     cmd.Parameters.AddWithValue("@table_name", table.Name);
                     cmd.Parameters.AddWithValue("@qualified_table_name", MainForm.FullName(table.Name));
 
@@ -579,7 +579,7 @@ namespace SimpleDBViewer
             if (string.IsNullOrWhiteSpace(table.PrimaryKey))
                 return;
 
-            string qualifiedName = "dorritia_vs." + table.Name;
+            string qualifiedName = MainForm.DbSchema + "." + table.Name;
             string seqName = null;
 
             // pg_get_serial_sequence returns null when the key column owns no sequence. In that
